@@ -248,7 +248,7 @@ public class Dealer : MonoBehaviour
             case Results.NPCWins:
                 yield return StartCoroutine(BattleEndSequence(npcCard, playerCard));
                 state = GameState.NPCCombo;
-                yield return StartCoroutine(Singleton<GameManager>.instance.NPCComboRoutine(npcCard, npcHand));
+                yield return StartCoroutine(NPCComboRoutine(npcCard));
                 break;
 
             case Results.PlayerWins:

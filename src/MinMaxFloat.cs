@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct MinMaxFloat
+{
+    public float min;
+    public float max;
+}
