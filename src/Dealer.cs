@@ -585,6 +585,7 @@ public class Dealer : MonoBehaviour
             }
             else   // BLOCKED!!!!!
             {
+                npcCard.WasBlocked = true;
                 playerHand.RemoveCard(playerCard, true);
                 StartCoroutine(AttackBlocked(npcCard, playerCard, npcHand));
                 yield return new WaitForEndOfFrame();
@@ -600,7 +601,7 @@ public class Dealer : MonoBehaviour
         if (isPlayerLockedOut)
         {
             AnnouncerText.FadeText("Lockout!");
-            GameBoard.ComboTimerRoutine(lockedOutTime);
+            StartCoroutine(GameBoard.ComboTimerRoutine(lockedOutTime));
         }
 
         yield return new WaitForSeconds(lockedOutTime);
