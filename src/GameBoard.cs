@@ -193,7 +193,7 @@ public class GameBoard : MonoBehaviour
 
     public Vector3 GetStartingPosition(PlayingCard card)
     {
-        return (card == null || card.Owner != Owner.Player) ? PlayerStartXForm.position : NPCStartXForm.position;
+        return (card == null || card.Owner == Owner.Player) ? PlayerStartXForm.position : NPCStartXForm.position;
     }
 
     public void ClearDiscardedPile() // 'wipe' the table
