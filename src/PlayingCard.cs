@@ -44,7 +44,6 @@ public class PlayingCard : MonoBehaviour
     public bool WasBlocked { get; set; }
     public bool IsDefeated { get; set; }
     public bool IsDiscarded { get; set; }
-    public bool IsHovered => isHovered;
 
     public string SortingLayer { get => SpriteRenderer.sortingLayerName; set => SpriteRenderer.sortingLayerName = value; }
     public int SortingOrder { get => SpriteRenderer.sortingOrder; set => SpriteRenderer.sortingOrder = value; }

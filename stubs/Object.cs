@@ -105,7 +105,7 @@ namespace UnityEngine
 
         public Transform parent { get; private set; }
         public Vector3 localPosition { get; set; }
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        public Quaternion localRotation { get; set; }
 
         public Vector3 position
         {
@@ -125,7 +125,6 @@ namespace UnityEngine
         internal IEnumerable<Transform> SelfAndDescendants() => new[] { this }.Concat(children.SelectMany(c => c.SelfAndDescendants()));
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public class SerializeField : Attribute { }
 
     public class TooltipAttribute : Attribute

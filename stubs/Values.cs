@@ -28,8 +28,6 @@ namespace UnityEngine
             var distance = Distance(current, target);
             return distance <= maxDistanceDelta ? target : current + (target - current) * (maxDistanceDelta / distance);
         }
-
-        public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
     }
 
     // Keeps the Euler angles it was made from.

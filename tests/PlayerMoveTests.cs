@@ -7,6 +7,8 @@ using static Match;
 
 public class PlayerMoveTests
 {
+    private static bool Hovered(PlayingCard card) => !card.GetComponent<SpriteRenderer>().color.Equals(Color.white);
+
     private static bool Beats(Value a, Value b) => (a, b) is (Value.Rock, Value.Scissor) or (Value.Scissor, Value.Paper) or (Value.Paper, Value.Rock);
 
     private static Match DealtMatch(Value[] player, Value[] npc)
@@ -26,20 +28,20 @@ public class PlayerMoveTests
         var match = new Match();
         Assert.True(match.Run(() => Hand(Owner.Player).TotalCards > 0));
         Send(Hand(Owner.Player).Cards[0], "OnMouseEnter"); // still dealing
-        Assert.False(Hand(Owner.Player).Cards[0].IsHovered);
+        Assert.False(Hovered(Hand(Owner.Player).Cards[0]));
 
         Assert.True(match.Run(() => State == GameState.Waiting));
         var card = Hand(Owner.Player).Cards[0];
         Send(Hand(Owner.NPC).Cards[0], "OnMouseEnter");
-        Assert.False(Hand(Owner.NPC).Cards[0].IsHovered);
+        Assert.False(Hovered(Hand(Owner.NPC).Cards[0]));
 
         match.Heard.Clear();
         Send(card, "OnMouseEnter");
         match.Run(() => true);
-        Assert.True(card.IsHovered);
+        Assert.True(Hovered(card));
         Assert.Contains(SFXLibrary.instance.cardHover, match.Heard);
         Send(card, "OnMouseExit");
-        Assert.False(card.IsHovered);
+        Assert.False(Hovered(card));
     }
 
     [Fact]
