@@ -59,8 +59,7 @@ namespace UnityEngine
             method?.Invoke(component, null);
         }
 
-        private static MonoBehaviour[] Behaviours() =>
-            objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().Where(b => b.enabled).ToArray();
+        private static MonoBehaviour[] Behaviours() => Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.enabled).ToArray();
 
         private static void Resume(bool endOfFrame)
         {
