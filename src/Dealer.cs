@@ -71,7 +71,7 @@ public class Dealer : MonoBehaviour
         StartCoroutine(DealRoutine(PlayerHand, PlayerDeck));
         yield return StartCoroutine(DealRoutine(NPCHand, NPCDeck));
             
-        yield return StartCoroutine(RoundAnnouceRoutine());
+        yield return StartCoroutine(RoundAnnounceRoutine());
         
         state = GameState.Waiting;
         if (autoplay)
@@ -140,7 +140,7 @@ public class Dealer : MonoBehaviour
         yield return new WaitForEndOfFrame();
     }
 
-    private IEnumerator RoundAnnouceRoutine()
+    private IEnumerator RoundAnnounceRoutine()
     {
         var source = AudioManager.instance.Play(SFXLibrary.instance.rounds, round++);
 
@@ -290,7 +290,7 @@ public class Dealer : MonoBehaviour
         StartCoroutine(FillHand(PlayerHand, PlayerDeck));
         yield return StartCoroutine(FillHand(NPCHand, NPCDeck));
 
-        yield return StartCoroutine(RoundAnnouceRoutine());
+        yield return StartCoroutine(RoundAnnounceRoutine());
 
         if (!autoplay)
             PlayerHand.EnableColliders = true;
